@@ -1,0 +1,36 @@
+using System;
+using System.Net;
+using System.Xml;
+
+namespace GalraNex
+{
+    public static class XMLTool
+    {
+        public static string GetXml(string Url, string name)
+        {
+            string ID = string.Empty;
+            System.IO.Stream xmlStream = null;
+            System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
+            xmlDocument.XmlResolver = null;
+            try
+            {
+                // 读取数据
+                HttpWebRequest request2 = (HttpWebRequest)HttpWebRequest.Create(Url);
+                xmlStream = request2.GetResponse().GetResponseStream();
+
+                //加载URL中的Xml数据到XmlDocument对象
+                xmlDocument.Load(xmlStream);
+                xmlStream.Close();
+
+                //读取节点 此处使用XmlDocument的DocumentElement属性获取根节点
+                XmlNode xn = xmlDocument.DocumentElement;
+                ID = xn.SelectSingleNode(name).InnerText;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            return ID;
+        }
+    }
+}
