@@ -24,6 +24,8 @@ namespace Autodesk.AutoCAD
     {
         private static readonly Dictionary<string, MethodInfo> commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
         private static readonly HashSet<Form> namedForms = new HashSet<Form>();
+        /* A space, tab or line end ends a command, as in the CAD program. */
+        private static readonly char[] separators = { ' ', '\t', '\n' };
 
         public static IExtensionApplication Plugin { get; private set; }
 
@@ -52,11 +54,11 @@ namespace Autodesk.AutoCAD
         /* Runs one typed line, then what the commands sent with SendStringToExecute. */
         public static void Run(string line)
         {
-            Execute(line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+            Execute(line.Split(separators, StringSplitOptions.RemoveEmptyEntries));
             Queue<string> pending = Core.Application.DocumentManager.MdiActiveDocument.Pending;
             while (pending.Count > 0)
             {
-                foreach (string command in pending.Dequeue().Split(new[] { ' ', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string command in pending.Dequeue().Split(separators, StringSplitOptions.RemoveEmptyEntries))
                     Execute(new[] { command });
             }
             NameNewForms();
