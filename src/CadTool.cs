@@ -107,7 +107,7 @@ namespace GalraNex
                     ObjectId dictID = RasterImageDef.GetImageDictionary(db);
                     DBDictionary dict = (DBDictionary)tr.GetObject(dictID, OpenMode.ForRead, false);
                     var myID = dict.GetAt(name);
-                    var dBObject = tr.GetObject(myID, OpenMode.ForWrite, false);
+                    var dBObject = tr.GetObject(myID, OpenMode.ForRead, false);
 
                     dBObject.UpgradeOpen();
                     dBObject.Erase();
@@ -136,7 +136,7 @@ namespace GalraNex
                 try
                 {
                     var myID = dict.GetAt(name);
-                    var dBObject = tr.GetObject(myID, OpenMode.ForWrite, false);
+                    var dBObject = tr.GetObject(myID, OpenMode.ForRead, false);
 
                     dBObject.UpgradeOpen();
                     dBObject.Erase();

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the CAD program's drawing database (Autodesk.AutoCAD.DatabaseServices): an in-memory
  * database with only what the plug-in uses. An id holds its object; transactions change the database
- * at once, so Commit keeps what is done and nothing is rolled back.
+ * at once, so Commit keeps what is done and nothing is rolled back. An object that a transaction opens
+ * stays open, for read or for write, until the transaction ends.
  */
 using System;
 using System.Collections.Generic;
@@ -46,8 +47,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsErased { get; private set; }
 
         public virtual void Erase() { IsErased = true; }
-        public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
+        internal bool IsWriteEnabled;
+
+        public void UpgradeOpen()
+        {
+            if (IsWriteEnabled)
+                throw new Runtime.Exception("eWasOpenForWrite");
+            IsWriteEnabled = true;
+        }
+
+        public void DowngradeOpen() { IsWriteEnabled = false; }
         public void Dispose() { }
 
         internal ObjectId AddToDatabase() { return ObjectId = new ObjectId(this); }
@@ -96,11 +105,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Transaction : IDisposable
     {
-        public DBObject GetObject(ObjectId id, OpenMode mode) { return id.GetObject(mode); }
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return id.GetObject(mode); }
+        private readonly List<DBObject> opened = new List<DBObject>();
+
+        public DBObject GetObject(ObjectId id, OpenMode mode) { return GetObject(id, mode, false); }
+
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased)
+        {
+            DBObject obj = id.GetObject(mode);
+            obj.IsWriteEnabled |= mode == OpenMode.ForWrite;
+            opened.Add(obj);
+            return obj;
+        }
+
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
         public void Commit() { }
-        public void Dispose() { }
+        public void Dispose() { opened.ForEach(obj => obj.IsWriteEnabled = false); }
     }
 
     public abstract class SymbolTableRecord : DBObject
