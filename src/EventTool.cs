@@ -17,7 +17,7 @@ namespace GalraNex
         {
             try
             {
-                if (ProjTool.ProjAssoFile.imgFilePath == null)      // 待插入的影像为空时，返回
+                if (string.IsNullOrEmpty(ProjTool.ProjAssoFile.imgFilePath))      // 待插入的影像为空时，返回
                 {
                     return;
                 }

@@ -55,7 +55,7 @@ namespace GalraNex
         /* 从lrp文件生成生成待插入的jpg */
         public static bool CreateJpgFromLRP()
         {
-            if (ProjTool.ProjAssoFile.projFilePath == null) return false;       // projFilePath为空时返回
+            if (string.IsNullOrEmpty(ProjTool.ProjAssoFile.projFilePath)) return false;       // projFilePath为空时返回
             string path = Path.GetDirectoryName(ProjTool.ProjAssoFile.imgFilePath) + "\\cache";     // 切片缓存到当前影像文件目录下的cache文件夹
             if (!Directory.Exists(path))
                 Directory.CreateDirectory(path);

@@ -220,6 +220,11 @@ namespace GalraNex.Tests
             Assert.Equal("", ProjTool.ProjAssoFile.imgFilePath);
             Assert.Equal("", ProjTool.ProjAssoFile.projFilePath);
             Assert.Equal("", CadTool.atName);
+
+            /* after the close, a view change or a LoadLRP cuts and attaches nothing */
+            Run("VIEW 50 10 20");
+            Run("LoadLRP");
+            Assert.Single(Images());
         }
 
         [Fact]
