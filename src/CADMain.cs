@@ -167,7 +167,7 @@ namespace GalraNex
             OpenFileDialog ofd = new OpenFileDialog();
             ofd.Filter = "Lrp文件|*.lrp";
             ofd.Title = "请选择Lrp文件";
-            ofd.ShowDialog();
+            if (ofd.ShowDialog() != DialogResult.OK) return;     // 取消时保留原来选择的文件
 
             //保存文件路径
             ProjTool.ProjAssoFile.imgFilePath = ofd.FileName;
@@ -208,7 +208,7 @@ namespace GalraNex
             OpenFileDialog ofd = new OpenFileDialog();
             ofd.Filter = "Prj文件|*.prj";
             ofd.Title = "请选择Prj文件";
-            ofd.ShowDialog();
+            if (ofd.ShowDialog() != DialogResult.OK) return;     // 取消时保留原来选择的文件
 
             // 保存文件路径
             ProjTool.ProjAssoFile.projFilePath = ofd.FileName;

@@ -264,6 +264,7 @@ namespace GalraNex
             catch
             {
                 imgDef.Dispose();
+                return null;
             }
 
             return imgDef;

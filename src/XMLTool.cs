@@ -28,6 +28,7 @@ namespace GalraNex
             }
             catch (Exception)
             {
+                if (xmlStream != null) xmlStream.Close();
                 return null;
             }
             return ID;
