@@ -187,7 +187,7 @@ namespace GalraNex
                 //2.1.2 打开模型空间以进行写操作
                 BlockTableRecord modelSpace = (BlockTableRecord)trans.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
                 //2.1.3 添加光栅图像定义（函数代码：第3步）
-                RasterImageDef imgDef = AddPasterImageDef(db, trans, imageFile);
+                RasterImageDef imgDef = AddRasterImageDef(db, trans, imageFile);
                 if (imgDef == null) return; //光栅图像定义未通过，则返回
 
                 //2.2 创建光栅图像实体
@@ -226,7 +226,7 @@ namespace GalraNex
         }
 
         /* 创建光栅图像索引 */
-        public static RasterImageDef AddPasterImageDef(this Database db, Transaction trans, string imageFile)
+        public static RasterImageDef AddRasterImageDef(this Database db, Transaction trans, string imageFile)
         {
             //1. 创建光栅图像定义对象
             RasterImageDef imgDef = new RasterImageDef();

@@ -1,7 +1,7 @@
 /*
  * Extends a ribbon button so it shows a normal image and swaps to a hover image while the pointer
  * is over it. The constructor wires the mouse handlers, SetImg loads the normal image and records
- * its path, and callers set ImgHoverFleName. Each handler reloads the bitmap from its path on
+ * its path, and callers set ImgHoverFileName. Each handler reloads the bitmap from its path on
  * every event.
  */
 using Autodesk.Windows;
@@ -18,14 +18,14 @@ namespace GalraNex
             get { return imgFileName; }
             set { imgFileName = value; }
         }
-        public string ImgHoverFleName
+        public string ImgHoverFileName
         {
-            get { return imgHoverFleName; }
-            set { imgHoverFleName = value; }
+            get { return imgHoverFileName; }
+            set { imgHoverFileName = value; }
         }
 
         private string imgFileName = string.Empty;
-        private string imgHoverFleName = string.Empty;
+        private string imgHoverFileName = string.Empty;
         public RibbonButtonEX(string name, RibbonItemSize size, Orientation orient, string cmd)
         {
             this.Name = name;
@@ -35,7 +35,7 @@ namespace GalraNex
             this.MouseLeft += This_MouseLeft;
             this.Size = size;
             this.Orientation = orient;
-            CommandHandler = new RibbonCommandHander();
+            CommandHandler = new RibbonCommandHandler();
             CommandParameter = cmd + " ";
             ShowImage = true;
         }
@@ -69,10 +69,10 @@ namespace GalraNex
         private void This_MouseEntered(object sender, EventArgs e)
         {
             // With no hover image, entering changes nothing.
-            if (this.ImgHoverFleName != "")
+            if (this.ImgHoverFileName != "")
             {
                 RibbonButton self = (RibbonButton)sender;
-                string imgFileName = this.ImgHoverFleName;
+                string imgFileName = this.ImgHoverFileName;
                 Uri u = new Uri(imgFileName);
                 BitmapImage bi = new BitmapImage(u);
                 self.Image = bi;

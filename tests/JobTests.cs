@@ -151,7 +151,7 @@ namespace GalraNex.Tests
         [Fact]
         public void RibbonClickRunsButtonCommand()
         {
-            new RibbonCommandHander().Execute(new RibbonButton { CommandParameter = "CONTACTUS " });
+            new RibbonCommandHandler().Execute(new RibbonButton { CommandParameter = "CONTACTUS " });
             Assert.Contains("窗口: 联系我们", Run(""));
         }
 

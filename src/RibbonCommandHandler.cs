@@ -7,7 +7,7 @@ using Autodesk.Windows;
 namespace GalraNex
 {
     /* Ribbon按钮的命令响应：点击时把按钮的命令发送到当前文档 */
-    public class RibbonCommandHander : ICommand
+    public class RibbonCommandHandler : ICommand
     {
         public event EventHandler CanExecuteChanged;
 
