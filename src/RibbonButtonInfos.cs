@@ -46,15 +46,14 @@ namespace GalraNex
                     Orientation.Vertical, "SELECTLRPFILE");
                 string assemblyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 imageBtn.SetImg(assemblyPath + "\\Images\\image.png");
-                // The local is named prjTip, but this tooltip describes the image-file command.
-                Autodesk.Windows.RibbonToolTip prjTip = new Autodesk.Windows.RibbonToolTip
+                Autodesk.Windows.RibbonToolTip imageTip = new Autodesk.Windows.RibbonToolTip
                 {
                     Title = "影像",
                     Content = "选择影像文件",
                     Command = "SELECTLRPFILE",
                     ExpandedContent = "使用 SELECTLRPFILE 命令，可以选择图新地球独有的lrp影像文件作为参考底图。"
                 };
-                imageBtn.ToolTip = prjTip;
+                imageBtn.ToolTip = imageTip;
                 return imageBtn;
             }
         }

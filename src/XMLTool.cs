@@ -8,15 +8,15 @@ namespace GalraNex
     {
         public static string GetXml(string Url, string name)
         {
-            string ID = string.Empty;
+            string nodeText = string.Empty;
             System.IO.Stream xmlStream = null;
             System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
             xmlDocument.XmlResolver = null;
             try
             {
                 // 读取数据
-                HttpWebRequest request2 = (HttpWebRequest)HttpWebRequest.Create(Url);
-                xmlStream = request2.GetResponse().GetResponseStream();
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Url);
+                xmlStream = request.GetResponse().GetResponseStream();
 
                 //加载URL中的Xml数据到XmlDocument对象
                 xmlDocument.Load(xmlStream);
@@ -24,14 +24,14 @@ namespace GalraNex
 
                 //读取节点 此处使用XmlDocument的DocumentElement属性获取根节点
                 XmlNode xn = xmlDocument.DocumentElement;
-                ID = xn.SelectSingleNode(name).InnerText;
+                nodeText = xn.SelectSingleNode(name).InnerText;
             }
             catch (Exception)
             {
                 if (xmlStream != null) xmlStream.Close();
                 return null;
             }
-            return ID;
+            return nodeText;
         }
     }
 }
