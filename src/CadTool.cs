@@ -103,7 +103,6 @@ namespace GalraNex
             {
                 try
                 {
-                    RasterImageDef rasterDef = new RasterImageDef();
                     ObjectId dictID = RasterImageDef.GetImageDictionary(db);
                     DBDictionary dict = (DBDictionary)tr.GetObject(dictID, OpenMode.ForRead, false);
                     var myID = dict.GetAt(name);
@@ -129,7 +128,6 @@ namespace GalraNex
 
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                RasterImageDef rasterDef = new RasterImageDef();
                 ObjectId dictID = RasterImageDef.GetImageDictionary(db);
                 DBDictionary dict = (DBDictionary)tr.GetObject(dictID, OpenMode.ForRead, false);
 
@@ -157,7 +155,6 @@ namespace GalraNex
         {
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                RasterImageDef rasterDef = new RasterImageDef();
                 ObjectId dictID = RasterImageDef.GetImageDictionary(db);
                 DBDictionary dict = (DBDictionary)tr.GetObject(dictID, OpenMode.ForRead, false);
 

@@ -31,9 +31,7 @@ namespace GalraNex
             // differently by system locale.
             using (StreamReader sr = new StreamReader(prjFilePath,Encoding.Default))
             {
-                string prjStr = sr.ReadToEnd().ToLower();
-
-                ProjInfo.prjStr = prjStr;
+                ProjInfo.prjStr = sr.ReadToEnd().ToLower();
             }
         }
 

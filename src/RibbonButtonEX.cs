@@ -58,8 +58,7 @@ namespace GalraNex
             if (imgFileName != "")
             {
                 RibbonButton self = (RibbonButton)sender;
-                string imgFileName = this.imgFileName;
-                Uri u = new Uri(imgFileName);
+                Uri u = new Uri(this.imgFileName);
                 BitmapImage bi = new BitmapImage(u);
                 self.Image = bi;
                 self.LargeImage = bi;
@@ -72,8 +71,7 @@ namespace GalraNex
             if (this.ImgHoverFileName != "")
             {
                 RibbonButton self = (RibbonButton)sender;
-                string imgFileName = this.ImgHoverFileName;
-                Uri u = new Uri(imgFileName);
+                Uri u = new Uri(this.ImgHoverFileName);
                 BitmapImage bi = new BitmapImage(u);
                 self.Image = bi;
                 self.LargeImage = bi;
